@@ -16,17 +16,17 @@ namespace ArmWrestling
             Function.Call((Hash)0xAD738C3085FE7E11, entity, true, true);
         }
 
+        // One generator for all calls, so calls made close together do not repeat a clock seed.
+        private static readonly Random random = new Random();
+
         public static int GetRandomIntInRange(int min, int max)
         {
-            // A new Random is seeded from the clock on each call, so calls made close together can
-            // return the same value. The max value is inclusive.
-            Random random = new Random();
+            // The max value is inclusive.
             return random.Next(min, max + 1);
         }
 
         public static double GetRandomDoubleInRange(double min, double max)
         {
-            Random random = new Random();
             // Scales NextDouble from [0,1) into [min,max). For example, 0.5 gives 0.005 when the
             // range is 0.001 to 0.009.
             return random.NextDouble() * (max - min) + min;
