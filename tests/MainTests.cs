@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using ArmWrestling;
 using GTA;
 using GTA.Native;
@@ -240,7 +239,6 @@ namespace ArmWrestling.Tests
             bool sawMax = false;
             for (int i = 0; i < 40 && !sawMax; i++)
             {
-                Thread.Sleep(20);
                 sawMax = Utils.GetRandomIntInRange(0, 1) == 1;
             }
             Assert.True(sawMax);
